@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using HarmonyLib;
+using UnityEngine;
+
+namespace WorkForHire.Patches;
+
+[HarmonyPatch(typeof(global::Beehive), "Awake")]
+internal static class Beehive_Awake_Patch
+{
+	private static void Postfix(global::Beehive __instance) => __instance.gameObject.AddComponent<Beehive>();
+}
+
+public class Beehive : MonoBehaviour
+{
+	private global::Beehive pick;
+	private static readonly List<global::Beehive> Beehives = new();
+
+	private void Awake()
+	{
+		ZNetView nview = GetComponent<ZNetView>();
+		if (!nview || !nview.IsValid()) return;
+
+		pick = GetComponent<global::Beehive>();
+		if (!pick) return;
+
+		Beehives.Add(pick);
+	}
+
+	private void OnDestroy()
+	{
+		if (pick)
+			Beehives.Remove(pick);
+	}
+
+	public static IEnumerable<global::Beehive> GetBeehives() => Beehives;
+}

@@ -1,0 +1,42 @@
+using HarmonyLib;
+using ItemManager;
+using JetBrains.Annotations;
+using UnityEngine;
+using UnityEngine.Audio;
+
+namespace WorkForHire.Patches;
+
+public static class Misc
+{	
+	[HarmonyPatch]
+	public static class AudioPatches
+	{
+		[UsedImplicitly]
+		[HarmonyPatch(typeof(AudioMan), nameof(AudioMan.Awake))]
+		[HarmonyPostfix]
+		private static void AudioMan_Awake_Postfix(AudioMan __instance)
+		{
+			AudioMixerGroup audioMixerGroup = __instance.m_masterMixer.FindMatchingGroups("SFX")[0];
+			
+			AssetBundle bundle = PrefabManager.RegisterAssetBundle("wfh_bundle", "assets");
+			
+			foreach (GameObject g in bundle.LoadAllAssets<GameObject>())
+			{
+				foreach (AudioSource playerSource in g.GetComponentsInChildren<AudioSource>(true))
+				{
+					playerSource.outputAudioMixerGroup = audioMixerGroup;
+				}
+			}
+		}
+	}
+	
+	[HarmonyPatch(typeof(Debug))]
+	private static class DebugPatch
+	{
+		[HarmonyPatch(nameof(Debug.Log), typeof(object))]
+		private static bool Prefix(object message)
+		{
+			return message == null || !message.ToString().Contains("PlatformUserID");
+		}
+	}
+}
