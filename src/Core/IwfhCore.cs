@@ -167,7 +167,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 
 	public static bool CanBuild(Vector3 point)
 	{
-		if (!_instances.Any(npc => Utils.DistanceXZ(npc.transform.position, point) <= Config.MaxStationDistance.Value * 2 + 2f))
+		if (!_instances.Any(npc => global::Utils.DistanceXZ(npc.transform.position, point) <= Config.MaxStationDistance.Value * 2 + 2f))
 			return true;
 
 		MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, "<color=red>Too Close</color>");
@@ -314,10 +314,10 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 		INCL_List.Clear();
 	}
 
-	private bool cond(GameObject item) => Utils.DistanceXZ(item.transform.position, transform.position) <= Config.MaxStationDistance.Value 
+	private bool cond(GameObject item) => global::Utils.DistanceXZ(item.transform.position, transform.position) <= Config.MaxStationDistance.Value 
 	                                      && Mathf.Abs(transform.position.y - item.transform.position.y) <= Config.MaxStationDistance.Value
-	                                      && (INCL_List.Count <= 0 || INCL_List.Contains(Utils.GetPrefabName(item).ToLower()))
-	                                      && (EXCL_List.Count <= 0 || !EXCL_List.Contains(Utils.GetPrefabName(item).ToLower()));
+	                                      && (INCL_List.Count <= 0 || INCL_List.Contains(global::Utils.GetPrefabName(item).ToLower()))
+	                                      && (EXCL_List.Count <= 0 || !EXCL_List.Contains(global::Utils.GetPrefabName(item).ToLower()));
 
 	private void _InternalOperation_Items(ref int usedWorkers)
 	{
@@ -353,7 +353,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 			var chest = FindBestChest(pickable.m_itemPrefab.GetComponent<ItemDrop>(), pickable.m_amount);
 			if (chest == null) continue;
 			string? plant = null;
-			if (PickableToSeed.TryGetValue(Utils.GetPrefabName(pickable.gameObject), out string seed) &&
+			if (PickableToSeed.TryGetValue(global::Utils.GetPrefabName(pickable.gameObject), out string seed) &&
 			    SeedToPlant.ContainsKey(seed) && InternalChestContainsItem(seed, out int _))
 			{
 				plant = SeedToPlant[seed];
@@ -425,7 +425,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 				continue;
 
 			string? seed = null;
-			if (StubToSeed.TryGetValue(Utils.GetPrefabName(destructible.gameObject), out string seed1) &&
+			if (StubToSeed.TryGetValue(global::Utils.GetPrefabName(destructible.gameObject), out string seed1) &&
 			    SeedToPlant.ContainsKey(seed1) && InternalChestContainsItem(seed1, out int _))
 			{
 				seed = SeedToPlant[seed1];
@@ -599,16 +599,6 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 		}
 
 		return false;
-	}
-}
-
-[HarmonyPatch(typeof(Player), nameof(Player.PlacePiece))]
-public static class PreventIslandBuilld
-{
-	static bool Prefix(Piece piece)
-	{
-		if (!piece.GetComponent<Core>() || !Player.m_localPlayer.m_placementGhost) return true;
-		return Core.CanBuild(Player.m_localPlayer.m_placementGhost.transform.position);
 	}
 }
 
