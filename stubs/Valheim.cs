@@ -155,10 +155,9 @@ public class ItemDrop : MonoBehaviour
 	}
 }
 
-public class Inventory(string name, int width, int height)
+public class Inventory(int width, int height)
 {
 	public List<ItemDrop.ItemData> m_inventory = new();
-	public string m_name = name;
 	public int m_width = width, m_height = height;
 	public Action m_onChanged;
 
@@ -221,7 +220,6 @@ public class Inventory(string name, int width, int height)
 
 public class Container : MonoBehaviour
 {
-	public string m_name = "Chest";
 	public int m_width = 3, m_height = 2;
 	public ZNetView m_nview;
 	public Inventory m_inventory;
@@ -229,7 +227,7 @@ public class Container : MonoBehaviour
 	public void Awake()
 	{
 		m_nview = GetComponent<ZNetView>();
-		m_inventory = new Inventory(m_name, m_width, m_height);
+		m_inventory = new Inventory(m_width, m_height);
 	}
 
 	public Inventory GetInventory() => m_inventory;
@@ -457,7 +455,7 @@ public class Character : Damageable
 
 public class Humanoid : Character
 {
-	private readonly Inventory m_inventory = new("Inventory", 8, 4);
+	private readonly Inventory m_inventory = new(8, 4);
 	public Inventory GetInventory() => m_inventory;
 }
 
