@@ -61,7 +61,7 @@ public class Chest : MonoBehaviour
 		if (!itemDrop)
 			return;
 
-		itemDrop.m_itemData.m_stack      = Mathf.Min(stack, itemDrop.m_itemData.m_shared.m_maxStackSize);
+		itemDrop.m_itemData.m_stack      = stack;
 		itemDrop.m_itemData.m_durability = durability;
 		itemDrop.SetQuality(quality);
 		itemDrop.m_itemData.m_variant    = variant;
