@@ -14,7 +14,7 @@ public static class Host
 	{
 		if (Player) return;
 		List<GameObject> items = new();
-		foreach (string name in new[] { "Wood", "Stone", "Coins", "Resin", "Coal", "CopperOre", "Copper", "Honey", "Carrot", "CarrotSeeds", "BeechSeeds", "Hammer", "Cultivator" })
+		foreach (string name in new[] { "Wood", "Stone", "Coins", "Resin", "Coal", "CopperOre", "Copper", "TinOre", "Tin", "Honey", "Carrot", "CarrotSeeds", "BeechSeeds", "Hammer", "Cultivator" })
 			items.Add(Prefab<ItemDrop>(name, drop => drop.m_itemData.m_shared = new() { m_name = name, m_maxStackSize = 50, m_buildPieces = new() }));
 		ItemDrop Item(string name) => items.First(item => item.name == name).GetComponent<ItemDrop>();
 
@@ -27,7 +27,7 @@ public static class Host
 			Prefab<Destructible>("Rock", rock => rock.m_health = 50f),
 			Prefab<Beehive>("Beehive", hive => hive.m_honeyItem = Item("Honey")),
 			Prefab<Smelter>("Smelter", smelter => (smelter.m_fuelItem, smelter.m_maxFuel, smelter.m_maxOre, smelter.m_conversion) =
-				(Item("Coal"), 5, 3, [new() { m_from = Item("CopperOre"), m_to = Item("Copper") }])),
+				(Item("Coal"), 5, 3, [new() { m_from = Item("CopperOre"), m_to = Item("Copper") }, new() { m_from = Item("TinOre"), m_to = Item("Tin") }])),
 			Prefab<Fireplace>("Fireplace", fire => (fire.m_fuelItem, fire.m_maxFuel) = (Item("Wood"), 6f)),
 			Prefab<Container>("Chest", chest =>
 			{

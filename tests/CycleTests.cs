@@ -34,9 +34,10 @@ public class CycleTests : Site
 		Inventory chest = Chest(3f, 2);
 		Host.Give(Storage, "CarrotSeeds", 1);
 		Pickable crop = Spawn<Pickable>("Pickable_Carrot", 5f, 5f);
+		crop.m_amount = 60;
 		Cycle();
 		Assert.False(crop);
-		Assert.Equal((1, 0), (chest.CountItems("Carrot"), Storage.CountItems("CarrotSeeds")));
+		Assert.Equal((60, 0), (chest.CountItems("Carrot"), Storage.CountItems("CarrotSeeds")));
 		Assert.Contains(Object.FindObjectsOfType<Plant>(), plant => plant.name == "sapling_carrot(Clone)" && plant.transform.position.Equals(At(5f, 5f)));
 	}
 
@@ -58,11 +59,15 @@ public class CycleTests : Site
 	{
 		Station._workerAmount = 2;
 		Host.Give(Storage, "Coal", 10);
-		Host.Give(Storage, "CopperOre", 10);
+		Host.Give(Storage, "CopperOre", 1);
+		Host.Give(Storage, "TinOre", 10);
 		Smelter smelter = Spawn<Smelter>("Smelter", 8f, -3f);
 		Cycle();
-		Assert.Equal((5f, 3), (smelter.GetFuel(), smelter.GetQueueSize()));
-		Assert.Equal((5, 7), (Storage.CountItems("Coal"), Storage.CountItems("CopperOre")));
+		Assert.Equal((5f, 1), (smelter.GetFuel(), smelter.GetQueueSize()));
+		Assert.Equal((5, 0, 10), (Storage.CountItems("Coal"), Storage.CountItems("CopperOre"), Storage.CountItems("TinOre")));
+		Host.Give(Storage, "CopperOre", 1);
+		Cycle();
+		Assert.Equal((3, 0, 9), (smelter.GetQueueSize(), Storage.CountItems("CopperOre"), Storage.CountItems("TinOre")));
 	}
 
 	[Fact]

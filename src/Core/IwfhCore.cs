@@ -401,6 +401,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 			if (queue <= 0) continue;
 			foreach (Smelter.ItemConversion conversion in smelter.m_conversion)
 			{
+				if (usedWorkers >= _workerAmount || queue <= 0) break;
 				if (!conversion.m_from) continue;
 				var ore = conversion.m_from.name;
 
@@ -409,6 +410,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 				StartCoroutine(DelayWorker(UnityEngine.Random.Range(0.1f, 1f), smelter.gameObject, Worker.TargetType.SmelterOre,
 					null, ore + "_" + amountOre));
 				usedWorkers++;
+				queue -= amountOre;
 			}
 		}
 	}
