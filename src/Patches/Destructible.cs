@@ -34,7 +34,7 @@ public class Destructible : MonoBehaviour
 		if (!nview || !nview.IsValid()) return;
 
 		destruct = GetComponent<IDestructible>();
-		if (destruct == null || GetComponent<Plant>() || GetComponent<Pickable>() || GetComponent<Fish>())
+		if (destruct == null || GetComponent<Plant>() || GetComponent<global::Pickable>() || GetComponent<Fish>())
 		{
 			Destroy(this);
 			return;
