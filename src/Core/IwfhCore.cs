@@ -105,13 +105,13 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 	}
 
 	[HarmonyPatch(typeof(StoreGui), nameof(StoreGui.IsVisible))]
-	private static class Menu_IsVisible_Patch
+	private static class StoreGui_IsVisible_Patch
 	{
 		private static void Postfix(ref bool __result) => __result |= WispUI.IsVisible;
 	}
 
 	[HarmonyPatch(typeof(TextInput), nameof(TextInput.IsVisible))]
-	private static class Menu_IsVisible_Patch2
+	private static class TextInput_IsVisible_Patch
 	{
 		private static void Postfix(ref bool __result) => __result |= WispUI.IsVisible;
 	}

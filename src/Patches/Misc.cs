@@ -31,7 +31,7 @@ public static class Misc
 	}
 	
 	[HarmonyPatch(typeof(Debug))]
-	private static class DebugPatch
+	private static class Debug_Log_Patch
 	{
 		[HarmonyPatch(nameof(Debug.Log), typeof(object))]
 		private static bool Prefix(object message)

@@ -3,7 +3,7 @@ using HarmonyLib;
 namespace WorkForHire.Utilities;
 
 [HarmonyPatch(typeof(Player), nameof(Player.PlacePiece))]
-public static class PreventIslandBuilld
+public static class Player_PlacePiece_Patch
 {
 	static bool Prefix(Piece piece)
 	{
