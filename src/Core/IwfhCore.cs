@@ -167,7 +167,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 
 	public static bool CanBuild(Vector3 point)
 	{
-		if (!_instances.Any(npc => global::Utils.DistanceXZ(npc.transform.position, point) <= Config.MaxStationDistance.Value * 2 + 2f))
+		if (!_instances.Any(station => global::Utils.DistanceXZ(station.transform.position, point) <= Config.MaxStationDistance.Value * 2 + 2f))
 			return true;
 
 		MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, "<color=red>Too Close</color>");
@@ -260,13 +260,13 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 		EXCL_List = string.IsNullOrWhiteSpace(_excludedPrefabs) ? new List<string>() : _excludedPrefabs.Split(',').ToList();
 		INCL_List = string.IsNullOrWhiteSpace(_includedOnlyPrefabs) ? new List<string>() : _includedOnlyPrefabs.Split(',').ToList();
 		int usedWorkers = 0;
-		var _alreadyProcessed = new HashSet<OperationType>();
+		var alreadyProcessed = new HashSet<OperationType>();
 		foreach (OperationType op in _operationOrder)
 		{
 			_internalCounter = 0f;
 			if (usedWorkers >= _workerAmount) break;
 			if(op == OperationType.None) continue;
-			if(!_alreadyProcessed.Add(op)) continue;
+			if(!alreadyProcessed.Add(op)) continue;
 			switch (op)
 			{
 				case OperationType.Items:
@@ -314,15 +314,15 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 		INCL_List.Clear();
 	}
 
-	private bool cond(GameObject item) => global::Utils.DistanceXZ(item.transform.position, transform.position) <= Config.MaxStationDistance.Value 
-	                                      && Mathf.Abs(transform.position.y - item.transform.position.y) <= Config.MaxStationDistance.Value
-	                                      && (INCL_List.Count <= 0 || INCL_List.Contains(global::Utils.GetPrefabName(item).ToLower()))
-	                                      && (EXCL_List.Count <= 0 || !EXCL_List.Contains(global::Utils.GetPrefabName(item).ToLower()));
+	private bool IsValidTarget(GameObject item) => global::Utils.DistanceXZ(item.transform.position, transform.position) <= Config.MaxStationDistance.Value 
+	                                               && Mathf.Abs(transform.position.y - item.transform.position.y) <= Config.MaxStationDistance.Value
+	                                               && (INCL_List.Count <= 0 || INCL_List.Contains(global::Utils.GetPrefabName(item).ToLower()))
+	                                               && (EXCL_List.Count <= 0 || !EXCL_List.Contains(global::Utils.GetPrefabName(item).ToLower()));
 
 	private void _InternalOperation_Items(ref int usedWorkers)
 	{
 		var query = ItemDrop.s_instances
-			.Where(item => cond(item.gameObject))
+			.Where(item => IsValidTarget(item.gameObject))
 			.OrderBy(item => Vector3.Distance(item.transform.position, transform.position));
 
 		var players = Player.s_players;
@@ -341,7 +341,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 	private void _InternalOperation_Pickables(ref int usedWorkers)
 	{
 		var query = Patches.Pickable.GetPickables()
-			.Where(item => cond(item.gameObject) && !item.m_picked)
+			.Where(item => IsValidTarget(item.gameObject) && !item.m_picked)
 			.OrderBy(item => Vector3.Distance(item.transform.position, transform.position));
 			
 		var players = Player.s_players;
@@ -363,7 +363,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 			usedWorkers++;
 		}
 
-		var query2 = Patches.Beehive.GetBeehives().Where(item => cond(item.gameObject) && item.GetHoneyLevel() > 0)
+		var query2 = Patches.Beehive.GetBeehives().Where(item => IsValidTarget(item.gameObject) && item.GetHoneyLevel() > 0)
 			.OrderBy(item => Vector3.Distance(item.transform.position, transform.position));
 		foreach (Beehive beehive in query2)
 		{
@@ -376,7 +376,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 
 	private void _InternalOperation_Smelters(ref int usedWorkers)
 	{
-		var query = Patches.Smelter.GetSmelters().Where(item => cond(item.gameObject))
+		var query = Patches.Smelter.GetSmelters().Where(item => IsValidTarget(item.gameObject))
 			.OrderBy(item => Vector3.Distance(item.transform.position, transform.position));
 		var players = Player.s_players;
 		foreach (Smelter smelter in query)
@@ -417,7 +417,7 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 
 	private void _InternalOperation_Destructibles(ref int usedWorkers)
 	{
-		var query = Patches.Destructible.GetDestructibles().Where(item => cond(item.gameObject))
+		var query = Patches.Destructible.GetDestructibles().Where(item => IsValidTarget(item.gameObject))
 			.OrderBy(item => Vector3.Distance(item.transform.position, transform.position));
 		var players = Player.s_players;
 		foreach (var destructible in query)
@@ -426,22 +426,22 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 			if (players.Any(player => Vector3.Distance(player.transform.position, destructible.transform.position) <= 3f))
 				continue;
 
-			string? seed = null;
-			if (StubToSeed.TryGetValue(global::Utils.GetPrefabName(destructible.gameObject), out string seed1) &&
-			    SeedToPlant.ContainsKey(seed1) && InternalChestContainsItem(seed1, out int _))
+			string? plant = null;
+			if (StubToSeed.TryGetValue(global::Utils.GetPrefabName(destructible.gameObject), out string seed) &&
+			    SeedToPlant.ContainsKey(seed) && InternalChestContainsItem(seed, out int _))
 			{
-				seed = SeedToPlant[seed1];
+				plant = SeedToPlant[seed];
 			}
 
 			StartCoroutine(DelayWorker(UnityEngine.Random.Range(0.1f, 1f), destructible.gameObject, Worker.TargetType.Destructible,
-				null, seed));
+				null, plant));
 			usedWorkers++;
 		}
 	}
 
 	private void _InternalOperation_Fireplaces(ref int usedWorkers)
 	{
-		var query = Patches.Fireplace.GetFireplaces().Where(item => cond(item.gameObject))
+		var query = Patches.Fireplace.GetFireplaces().Where(item => IsValidTarget(item.gameObject))
 			.OrderBy(item => Vector3.Distance(item.transform.position, transform.position));
 		var players = Player.s_players;
 		foreach (Fireplace fireplace in query)
@@ -452,9 +452,8 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 
 			var fuel = fireplace.m_fuelItem?.name;
 
-			var fuelClamped = fireplace.m_nview.GetZDO().GetFloat("fuel", 0);
-			var max = fireplace.m_maxFuel;
-			var totalAllowed = ((int)max - Mathf.CeilToInt(fuelClamped));
+			var currentFuel = fireplace.m_nview.GetZDO().GetFloat("fuel", 0);
+			var totalAllowed = (int)fireplace.m_maxFuel - Mathf.CeilToInt(currentFuel);
 			if (fuel != null && totalAllowed > 0 &&
 			    InternalChestContainsItem(fuel, out int amountFuel, totalAllowed))
 			{
@@ -467,12 +466,12 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 
 	private void _InternalOperation_Kill(ref int usedWorkers)
 	{
-		var query = Character.s_characters.Where(item => cond(item.gameObject) && !item.IsPlayer() && !item.IsTamed() && !item.IsBoss())
+		var query = Character.s_characters.Where(item => IsValidTarget(item.gameObject) && !item.IsPlayer() && !item.IsTamed() && !item.IsBoss())
 			.OrderBy(item => Vector3.Distance(item.transform.position, transform.position));
-		foreach (var destructible in query)
+		foreach (var character in query)
 		{
 			if (usedWorkers >= _workerAmount) return;
-			StartCoroutine(DelayWorker(UnityEngine.Random.Range(0.1f, 1f), destructible.gameObject, Worker.TargetType.Kill));
+			StartCoroutine(DelayWorker(UnityEngine.Random.Range(0.1f, 1f), character.gameObject, Worker.TargetType.Kill));
 			usedWorkers++;
 		}
 	}
@@ -518,16 +517,16 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 		SeedToPlant.Clear();
 
 		GameObject cultivator = ObjectDB.instance.GetItemPrefab("Cultivator");
-		var test = cultivator.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces;
+		var pieces = cultivator.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces;
 
-		foreach (GameObject res in test)
+		foreach (GameObject res in pieces)
 		{
 			Piece p = res.GetComponent<Piece>();
-			Plant pic = res.GetComponent<Plant>();
-			if (!p || !pic || p.m_resources.Length != 1) continue;
+			Plant plant = res.GetComponent<Plant>();
+			if (!p || !plant || p.m_resources.Length != 1) continue;
 			Piece.Requirement req = p.m_resources[0];
-			SeedToPlant[req.m_resItem.name] = pic.name;
-			foreach (GameObject gr in pic.m_grownPrefabs)
+			SeedToPlant[req.m_resItem.name] = plant.name;
+			foreach (GameObject gr in plant.m_grownPrefabs)
 			{
 				PickableToSeed[gr.name] = req.m_resItem.name;
 				if (gr.GetComponent<TreeBase>() is { } treebase && treebase.m_stubPrefab)
@@ -589,12 +588,12 @@ public class Core : MonoBehaviour, Interactable, Hoverable
 		if (!payPrefab || !payPrefab.GetComponent<ItemDrop>())
 			return true;
 
-		ItemDrop.ItemData itemd = payPrefab.GetComponent<ItemDrop>().m_itemData;
+		ItemDrop.ItemData itemData = payPrefab.GetComponent<ItemDrop>().m_itemData;
 
-		if (_internalContainer.GetInventory().CountItems(itemd.m_shared.m_name, -1, true) >=
+		if (_internalContainer.GetInventory().CountItems(itemData.m_shared.m_name, -1, true) >=
 		    Config.StationCostPrefabAmount.Value)
 		{
-			_internalContainer.GetInventory().RemoveItem(itemd.m_shared.m_name,
+			_internalContainer.GetInventory().RemoveItem(itemData.m_shared.m_name,
 				Config.StationCostPrefabAmount.Value, -1, true);
 			_payCycle = 0;
 			return true;
