@@ -209,7 +209,7 @@ public class Worker : MonoBehaviour
 						_target = _chest.gameObject;
 						_chest.AddItem(itemDrop);
 						
-						var explosion = Instantiate(Prefab.WorkerExplosion, itemDrop.transform.position,
+						Instantiate(Prefab.WorkerExplosion, itemDrop.transform.position,
 							Quaternion.identity);
 						_znv.InvokeRPC(ZNetView.Everybody, nameof(AttachItem), itemDrop.name.Replace("(Clone)", ""));
 						
@@ -286,9 +286,7 @@ public class Worker : MonoBehaviour
 
 						znet.InvokeRPC("AddFuel");
 
-						bool enabled = znet.m_zdo.GetBool("Enabled");
-
-						if (!enabled)
+						if (!znet.m_zdo.GetBool("Enabled"))
 							znet.InvokeRPC("TriggerWard");
 
 						break;
