@@ -19,7 +19,7 @@ public static class Container_Awake_Patch
 public class Chest : MonoBehaviour
 {
 	private static readonly List<Chest> _instances = new();
-	private Container chest;
+	private Container container;
 	private ZNetView znv;
 
 	private void Awake()
@@ -28,8 +28,8 @@ public class Chest : MonoBehaviour
 		if (!znv.IsValid()) return;
 
 		_instances.Add(this);
-		chest = GetComponent<Container>();
-		znv.Register<ZPackage>("AddItem", RPC_Additem);
+		container = GetComponent<Container>();
+		znv.Register<ZPackage>("AddItem", RPC_AddItem);
 	}
 
 	private void OnDestroy() => _instances.Remove(this);
@@ -37,7 +37,7 @@ public class Chest : MonoBehaviour
 	public static void GetNearChests(Vector3 pos, List<Chest> list, float radius) =>
 		list.AddRange(_instances.Where(chest => Vector3.Distance(chest.transform.position, pos) <= radius));
 
-	private void RPC_Additem(long sender, ZPackage pkg)
+	private void RPC_AddItem(long sender, ZPackage pkg)
 	{
 		if (!znv.IsOwner())
 			return;
@@ -69,7 +69,7 @@ public class Chest : MonoBehaviour
 		itemDrop.m_itemData.m_crafterName= crafterName;
 		itemDrop.m_itemData.m_customData = fastJSON.JSON.ToObject<Dictionary<string, string>>(customDataJson);
 
-		bool added = chest.m_inventory.AddItem(itemDrop.m_itemData);
+		bool added = container.m_inventory.AddItem(itemDrop.m_itemData);
 
 		if (!added)
 		{
@@ -101,5 +101,5 @@ public class Chest : MonoBehaviour
 	public void AddItem(GameObject prefab, int? amount) => AddItem(prefab.GetComponent<ItemDrop>(), amount);
 
 	public bool CanAdd(ItemDrop item, int? amount = null) =>
-		chest.m_inventory.CanAddItem(item.m_itemData, amount ?? item.m_itemData.m_stack);
+		container.m_inventory.CanAddItem(item.m_itemData, amount ?? item.m_itemData.m_stack);
 }

@@ -12,7 +12,7 @@ internal static class Beehive_Awake_Patch
 
 public class Beehive : MonoBehaviour
 {
-	private global::Beehive pick;
+	private global::Beehive beehive;
 	private static readonly List<global::Beehive> Beehives = new();
 
 	private void Awake()
@@ -20,16 +20,16 @@ public class Beehive : MonoBehaviour
 		ZNetView nview = GetComponent<ZNetView>();
 		if (!nview || !nview.IsValid()) return;
 
-		pick = GetComponent<global::Beehive>();
-		if (!pick) return;
+		beehive = GetComponent<global::Beehive>();
+		if (!beehive) return;
 
-		Beehives.Add(pick);
+		Beehives.Add(beehive);
 	}
 
 	private void OnDestroy()
 	{
-		if (pick)
-			Beehives.Remove(pick);
+		if (beehive)
+			Beehives.Remove(beehive);
 	}
 
 	public static IEnumerable<global::Beehive> GetBeehives() => Beehives;

@@ -12,7 +12,7 @@ internal static class Fireplace_Awake_Patch
 
 public class Fireplace : MonoBehaviour
 {
-	private global::Fireplace pick;
+	private global::Fireplace fireplace;
 	private static readonly List<global::Fireplace> Fireplaces = new();
 
 	private void Awake()
@@ -20,16 +20,16 @@ public class Fireplace : MonoBehaviour
 		ZNetView nview = GetComponent<ZNetView>();
 		if (!nview || !nview.IsValid()) return;
 
-		pick = GetComponent<global::Fireplace>();
-		if (!pick) return;
+		fireplace = GetComponent<global::Fireplace>();
+		if (!fireplace) return;
 
-		Fireplaces.Add(pick);
+		Fireplaces.Add(fireplace);
 	}
 
 	private void OnDestroy()
 	{
-		if (pick)
-			Fireplaces.Remove(pick);
+		if (fireplace)
+			Fireplaces.Remove(fireplace);
 	}
 
 	public static IEnumerable<global::Fireplace> GetFireplaces() => Fireplaces;
