@@ -614,7 +614,7 @@ public static class Piece_DropResources_Patch
 		if (!item || !item.GetComponent<ItemDrop>()) return;
 		int drop = core._workerAmount / 2;
 		for (int i = 0; i < drop; i++)
-			UnityEngine.Object.Instantiate(item.gameObject, __instance.transform.position + Vector3.up, Quaternion.identity);
+			UnityEngine.Object.Instantiate(item, __instance.transform.position + Vector3.up, Quaternion.identity);
 
 		core.Internal_DropItems();
 	}

@@ -22,9 +22,9 @@ public static class Misc
 			
 			foreach (GameObject g in bundle.LoadAllAssets<GameObject>())
 			{
-				foreach (AudioSource playerSource in g.GetComponentsInChildren<AudioSource>(true))
+				foreach (AudioSource audioSource in g.GetComponentsInChildren<AudioSource>(true))
 				{
-					playerSource.outputAudioMixerGroup = audioMixerGroup;
+					audioSource.outputAudioMixerGroup = audioMixerGroup;
 				}
 			}
 		}
